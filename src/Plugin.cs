@@ -334,7 +334,8 @@ namespace WizardsLuggage
             if (luggagePrefab == null)
             {
                 Logger.LogError("Wizard's Luggage prefab not found in bundle!");
-                // Returning here skips registration, and the debug spawner is never added.
+                // Returning here skips registration, and neither the debug spawner nor the scanner
+                // is added.
                 return;
             }
             // The rename comes before registration. The F8 spawn looks the luggage up by this name
@@ -354,10 +355,15 @@ namespace WizardsLuggage
                 NetworkPrefabManager.HasNetworkPrefab(luggagePrefab.name);
             if (luggageRegistered)
             {
-                // The F8 spawner is attached only once the luggage prefab is confirmed registered.
+                // The F8 spawner and the scanner are attached only once the luggage prefab is
+                // confirmed registered.
                 if (GetComponent<WizardLuggageDebug>() == null)
                 {
                     gameObject.AddComponent<WizardLuggageDebug>();
+                }
+                if (GetComponent<WizardLuggageScanner>() == null)
+                {
+                    gameObject.AddComponent<WizardLuggageScanner>();
                 }
                 Logger.LogInfo("Wizard's Luggage registered!");
                 Logger.LogInfo("F8 Debug Spawn: " + (EnableF8DebugSpawn.Value ? "Enabled" : "Disabled"));
@@ -626,7 +632,8 @@ namespace WizardsLuggage
 
    
         /// <summary>
-        /// Keys are matched against prefab names, not full item IDs, so they carry no mod prefix.
+        /// Keys are matched against prefab names with the mod's "<id>:" prefix stripped, so they
+        /// carry no mod prefix.
         /// </summary>
         private static readonly Dictionary<string, float> PotionWeights =
             new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase)
@@ -656,8 +663,8 @@ namespace WizardsLuggage
             new List<WeightedItem>();
 
         /// <summary>
-        /// Lookup order: the numeric itemID table first, then the prefab name with "(Clone)"
-        /// stripped, matched case-insensitively. Anything else gets DefaultWeight 100, which
+        /// Lookup order: the numeric itemID table first, then the prefab name with "(Clone)" and
+        /// the mod's "<id>:" prefix stripped, matched case-insensitively. Anything else gets DefaultWeight 100, which
         /// outweighs every listed entry; for example, 100 against 183's 0.1.
         /// </summary>
         private static float GetItemWeight(Item item)
@@ -675,6 +682,7 @@ namespace WizardsLuggage
             string prefabName = item.gameObject.name;
 
             prefabName = prefabName.Replace("(Clone)", "").Trim();
+            prefabName = prefabName.Substring(prefabName.IndexOf(':') + 1);
 
             if (PotionWeights.TryGetValue(prefabName, out float potionWeight))
             {

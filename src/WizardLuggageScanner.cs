@@ -112,7 +112,7 @@ namespace WizardsLuggage
             // The timer has already been reset, so a missing prefab delays the next check by
             // another full interval.
             if (!NetworkPrefabManager.HasNetworkPrefab(
-                    "SyraLixLuggage"))
+                    WizardLuggagePrefab))
             {
                 return;
             }

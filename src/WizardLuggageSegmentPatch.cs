@@ -15,8 +15,8 @@ namespace WizardsLuggage;
 internal static class WizardLuggageSegmentPatch
 {
     /// <summary>
-    /// The full id is used only to spawn. The bare name is used for the registration check and to
-    /// spot wizard luggage by its object name.
+    /// The full id is used for the registration check and to spawn. The bare name is used to spot
+    /// wizard luggage by its object name.
     /// </summary>
     private const string WizardLuggagePrefab =
         "MivaRo.WizardsLuggage:SyraLixLuggage";
@@ -49,7 +49,7 @@ internal static class WizardLuggageSegmentPatch
             return;
 
         if (!NetworkPrefabManager
-            .HasNetworkPrefab(WizardLuggageName))
+            .HasNetworkPrefab(WizardLuggagePrefab))
         {
             Debug.LogError(
                 "[Wizard Luggage] Network prefab is not registered!");
