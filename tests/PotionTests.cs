@@ -339,6 +339,7 @@ namespace WizardsLuggage.Tests
         [Fact]
         public void AmbientSoundsPlayEveryFewSecondsWhileHeldNeverTheSameTwice()
         {
+            UnityEngine.Random.InitState(9);
             var (item, source) = AmbientItem(Clip("a"), Clip("b"), Clip("c"));
             item.itemState = ItemState.Held;
 
