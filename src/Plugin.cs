@@ -664,8 +664,9 @@ namespace WizardsLuggage
 
         /// <summary>
         /// Lookup order: the numeric itemID table first, then the prefab name with "(Clone)" and
-        /// the mod's "<id>:" prefix stripped, matched case-insensitively. Anything else gets DefaultWeight 100, which
-        /// outweighs every listed entry; for example, 100 against 183's 0.1.
+        /// the mod's "<id>:" prefix stripped, matched case-insensitively. Anything else gets
+        /// DefaultWeight 100, which outweighs every listed entry; for example, 100 against 183's
+        /// 0.1.
         /// </summary>
         private static float GetItemWeight(Item item)
         {
