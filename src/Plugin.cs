@@ -338,8 +338,8 @@ namespace WizardsLuggage
                 // is added.
                 return;
             }
-            // The rename comes before registration. The F8 spawn looks the luggage up by this name
-            // under the mod's prefix.
+            // The rename comes before registration. The F8 spawn and the check below look the
+            // luggage up by this name under the mod's prefix.
             luggagePrefab.name = "SyraLixLuggage";
             var sounds = luggagePrefab.GetComponent<WizardLuggageSounds>();
             if (sounds == null)
@@ -352,7 +352,7 @@ namespace WizardsLuggage
                 luggagePrefab
             );
             bool luggageRegistered =
-                NetworkPrefabManager.HasNetworkPrefab(luggagePrefab.name);
+                NetworkPrefabManager.HasNetworkPrefab("MivaRo.WizardsLuggage:SyraLixLuggage");
             if (luggageRegistered)
             {
                 // The F8 spawner and the scanner are attached only once the luggage prefab is

@@ -26,10 +26,10 @@ internal static class WizardLuggageSegmentPatch
         "SyraLixLuggage";
 
     /// <summary>
-    /// Segment keys that were already handled. This class never removes entries, so each segment is
-    /// handled at most once while the process runs.
+    /// Segment keys that were already handled. WizardLuggageInitializePatch clears it when a map is
+    /// initialized, so each segment is handled at most once per run.
     /// </summary>
-    private static readonly HashSet<int> ProcessedSegments =
+    internal static readonly HashSet<int> ProcessedSegments =
         new();
 
     private static void Postfix(

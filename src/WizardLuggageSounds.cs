@@ -1,8 +1,8 @@
 namespace WizardsLuggage;
 
 /// <summary>
-/// Finds the child sound objects under "SFX/" once, in Awake. A missing one stays null and its Play
-/// method does nothing.
+/// Finds the child sound objects under "SFX/" once, in Awake. A missing one stays null, and a
+/// missing or destroyed one makes its Play method do nothing.
 /// </summary>
 public class WizardLuggageSounds : UnityEngine.MonoBehaviour
 {
@@ -62,16 +62,19 @@ public class WizardLuggageSounds : UnityEngine.MonoBehaviour
 
     public void PlayLatch1()
     {
-        latch1?.Play();
+        if (latch1 != null)
+            latch1.Play();
     }
 
     public void PlayLatch2()
     {
-        latch2?.Play();
+        if (latch2 != null)
+            latch2.Play();
     }
 
     public void PlayOpened()
     {
-        opened?.Play();
+        if (opened != null)
+            opened.Play();
     }
 }

@@ -769,7 +769,8 @@ namespace WizardsLuggage
 
 
     /// <summary>
-    /// Clears the spawn history at the start of each map, on the master client only.
+    /// Clears the spawn history at the start of each map, on every client, so one that becomes
+    /// master during the run does not carry over the history of a run it hosted before.
     /// </summary>
     [HarmonyPatch(typeof(MapHandler), "InitializeMap")]
     internal static class WizardLuggageInitializePatch
@@ -777,10 +778,8 @@ namespace WizardsLuggage
         [HarmonyPostfix]
         private static void Postfix()
         {
-            if (!PhotonNetwork.IsMasterClient)
-                return;
-
             WizardLuggageSpawnManager.ResetRun();
+            WizardLuggageSegmentPatch.ProcessedSegments.Clear();
         }
     }
 

@@ -150,13 +150,12 @@ namespace PEAKLib.Core
 
     public static class NetworkPrefabManager
     {
-        /// <summary>Renames the prefab "mod Id:name" and registers it under that id.</summary>
+        /// <summary>Registers the prefab under the id "mod Id:name".</summary>
         public static void RegisterNetworkPrefab(ModDefinition mod, GameObject prefab)
         {
             string id = mod.Id + ":" + prefab.name;
             if (PhotonNetwork.PrefabPool.ResourceCache.ContainsKey(id))
                 throw new ArgumentException("A network prefab is already registered as " + id);
-            prefab.name = id;
             PhotonNetwork.PrefabPool.ResourceCache[id] = prefab;
         }
 

@@ -216,6 +216,11 @@ namespace WizardsLuggage.Tests
             Luggage later = TestGame.AddBag(kiln, new Vector3(40f, 0f, 0f), Quaternion.identity);
             map.JumpToSegmentLogic(Segment.TheKiln);
             Assert.True(later != null);
+
+            // Once per run: the next expedition handles it again.
+            map.InitializeMap();
+            map.JumpToSegmentLogic(Segment.TheKiln);
+            Assert.True(later == null);
         }
 
         [Fact]
@@ -301,7 +306,10 @@ namespace WizardsLuggage.Tests
             Assert.DoesNotContain("Starting individual spawn checks", log);
             Assert.Contains("Segment 0: spawned 1 | Remaining: 0", log);
 
+            // The next run is reset even on a client that becomes master only later.
+            PhotonNetwork.JoinRoom(asMasterClient: false);
             map.InitializeMap();
+            PhotonNetwork.JoinRoom(asMasterClient: true);
             EngineHost.Run(0.5f);
             Assert.Contains("Segment 0: spawned 1", TestGame.TakeLog());
         }
