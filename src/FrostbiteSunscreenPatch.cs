@@ -41,14 +41,14 @@ namespace WizardsLuggage
             FieldInfo characterField =
                 AccessTools.Field(typeof(Affliction), "character");
 
-            Character c = characterField?.GetValue(__instance) as Character;
+            Character character = characterField?.GetValue(__instance) as Character;
 
-            if (c == null)
+            if (character == null)
                 return false;
 
             Color blue = new Color(0.2f, 0.55f, 1f);
 
-            c.refs.customization.PulseStatus(blue, 1f);
+            character.refs.customization.PulseStatus(blue, 1f);
 
             return false;
         }

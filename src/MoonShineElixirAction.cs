@@ -23,7 +23,7 @@ namespace WizardsLuggage
                 return;
             }
 
-            CharacterAfflictions a = character.refs.afflictions;
+            CharacterAfflictions afflictions = character.refs.afflictions;
 
             CharacterAfflictions.STATUSTYPE[] negativeEffects = new CharacterAfflictions.STATUSTYPE[]
             {
@@ -44,16 +44,16 @@ namespace WizardsLuggage
             foreach (CharacterAfflictions.STATUSTYPE status in negativeEffects)
             {
                 // Each listed status is reduced by 2. Drowsy is not in the list.
-                a.SubtractStatus(status, 2f, false);
+                afflictions.SubtractStatus(status, 2f, false);
             }
 
             // Drowsy is added after the loop, so it is never cleansed. The log below reports this
             // 2 as 200.
-            a.AddStatus(CharacterAfflictions.STATUSTYPE.Drowsy, 2f);
+            afflictions.AddStatus(CharacterAfflictions.STATUSTYPE.Drowsy, 2f);
 
             // The shield blocks another Moon Shine use for its 78 seconds, through the shield
             // checks here and in the usability patches.
-            a.AddAffliction(new Affliction_BingBongShield
+            afflictions.AddAffliction(new Affliction_BingBongShield
             {
                 totalTime = 78f
             });
