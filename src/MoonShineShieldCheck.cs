@@ -10,8 +10,6 @@ namespace WizardsLuggage
         /// </summary>
         public static bool HasAnyShield(Character character)
         {
-            Affliction _;
-
             if (character == null || character.refs == null || character.refs.afflictions == null)
                 return false;
 
