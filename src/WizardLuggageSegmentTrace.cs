@@ -10,7 +10,7 @@ namespace WizardsLuggage;
 /// WizardLuggageSegmentPatch.
 /// </summary>
 [HarmonyPatch(typeof(MapHandler), nameof(MapHandler.JumpToSegmentLogic))]
-internal static class WizardLuggageWorldSpawner
+internal static class WizardLuggageSegmentTrace
 {
     private static void Postfix(
         Segment newSegment)
