@@ -21,7 +21,7 @@ internal static class WizardLuggageSegmentPatch
     private const string WizardLuggagePrefab =
         "MivaRo.WizardsLuggage:SyraLixLuggage";
 
-    // Inspector'da ynlendirilmi ad ile ayn olmal.
+    // Inspector'da yönlendirilmiş ad ile aynı olmalı.
     private const string WizardLuggageName =
         "SyraLixLuggage";
 
@@ -59,7 +59,7 @@ internal static class WizardLuggageSegmentPatch
         int segmentKey =
             (int)newSegment;
 
-        // Alt sahnelerde ayn patch birden fazla kez tetiklenebilir
+        // Alt sahnelerde aynı patch birden fazla kez tetiklenebilir
         if (ProcessedSegments.Contains(segmentKey))
             return;
 
@@ -75,7 +75,7 @@ internal static class WizardLuggageSegmentPatch
         HashSet<Luggage>
             luggageInSegment = new();
 
-        // Sadece bu segmentin kendi parent'
+        // Sadece bu segmentin kendi parent'ı
         if (currentSegment.segmentParent != null)
         {
             // The true argument includes inactive objects, so luggage that is currently hidden is
@@ -94,7 +94,7 @@ internal static class WizardLuggageSegmentPatch
             }
         }
 
-        // Campfire de ayn segmente aittir
+        // Campfire de aynı segmente aittir
         if (currentSegment.segmentCampfire != null)
         {
             Luggage[] campfireLuggages =
@@ -111,7 +111,7 @@ internal static class WizardLuggageSegmentPatch
             }
         }
 
-        // Ayn PhotonView ID birden fazla alt component zerinde grnebilir
+        // Aynı PhotonView ID birden fazla alt component üzerinde görünebilir
         List<Luggage>
             luggageList = new();
 
@@ -149,7 +149,7 @@ internal static class WizardLuggageSegmentPatch
                 luggagePhotonView.ViewID))
                 continue;
 
-            // Sahnede zaten yerleik Wizard's Luggage varsa atla
+            // Sahnede zaten yerleşik Wizard's Luggage varsa atla
             if (luggagePhotonView.gameObject.name
                 .Contains(WizardLuggageName))
                 continue;
@@ -286,7 +286,7 @@ internal static class WizardLuggageSegmentPatch
                 originalPhotonView.ViewID == 0)
                 continue;
 
-            // Sadece sahibi olan client deitirir
+            // Sadece sahibi olan client değiştirir
             if (!originalPhotonView.IsMine)
                 continue;
 
