@@ -1,5 +1,4 @@
 using UnityEngine;
-using WizardsLuggage;
 
 namespace WizardsLuggage
 {

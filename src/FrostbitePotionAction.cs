@@ -1,6 +1,5 @@
 using UnityEngine;
 using Peak.Afflictions;   // <-- required for Affliction_Blind
-using WizardsLuggage;
 
 namespace WizardsLuggage
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Peak.Afflictions;
-using WizardsLuggage;
 
 namespace WizardsLuggage
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using HarmonyLib;
-using WizardsLuggage;
 
 namespace WizardsLuggage
 {
